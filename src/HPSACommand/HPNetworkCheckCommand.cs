@@ -1,0 +1,25 @@
+using System.IO;
+
+namespace HPSACommand
+{
+    /// <summary>
+    /// Power users receive exit code 21 and the checker is never started.
+    /// </summary>
+    class HPNetworkCheckCommand : ICommand
+    {
+        public int Execute(string parameter)
+        {
+            if (SecurityUtils.IsPowerUserAccount())
+            {
+                if (DebugLog.IsDebug)
+                {
+                    DebugLog.LogDebugMessage("Current user account is Power User. Return error code 21.");
+                }
+                return 21;
+            }
+            return ProcessUtil.RunProcess(
+                Path.Combine(PathUtil.ResourcesPath, @"HPNetworkCheck\HPNetworkCheck.exe"),
+                parameter);
+        }
+    }
+}
