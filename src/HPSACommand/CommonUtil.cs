@@ -15,7 +15,8 @@ namespace HPSACommand
         {
             // 64-bit detection relies on a SysWOW64 file existing on the system drive, not on
             // process or OS flags.
-            string OS32BitExists = Path.GetPathRoot(Environment.SystemDirectory) + @"windows\syswow64\notepad.exe";
+            // The separator keeps GetPathRoot from throwing where SystemDirectory is empty (Mono).
+            string OS32BitExists = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + @"windows\syswow64\notepad.exe";
 
             return File.Exists(OS32BitExists);
         }

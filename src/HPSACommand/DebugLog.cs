@@ -216,7 +216,8 @@ namespace HPSACommand
             {
                 // The presence of the 32-bit notepad under the system drive decides whether the
                 // key is looked up under the 32-bit registry view.
-                m_DebugFlagRegKeyPath = @"Software\" + (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + @"windows\syswow64\notepad.exe") ? @"Wow6432Node\" : string.Empty) + @"MellaDor\HPSATest";
+                // The separator keeps GetPathRoot from throwing where SystemDirectory is empty (Mono).
+                m_DebugFlagRegKeyPath = @"Software\" + (File.Exists(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + @"windows\syswow64\notepad.exe") ? @"Wow6432Node\" : string.Empty) + @"MellaDor\HPSATest";
             }
             debugFlagRegKeyPath = m_DebugFlagRegKeyPath;
 

@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+// The tests change the working directory and the registry, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HPSACommand.Tests
+{
+    /// <summary>
+    /// A temporary working directory that stands for the install folder; the previous working
+    /// directory comes back on dispose.
+    /// </summary>
+    sealed class WorkDir : IDisposable
+    {
+        private readonly string _previous = Environment.CurrentDirectory;
+
+        internal WorkDir()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "hpsa-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            Environment.CurrentDirectory = Root;
+        }
+
+        /// <summary>
+        /// Absolute path of the working directory.
+        /// </summary>
+        internal string Root { get; }
+
+        /// <summary>
+        /// Writes an executable shell script at a path relative to the working directory.
+        /// </summary>
+        internal string Script(string path, string body)
+        {
+            string folder = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
+            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+            Run("chmod", "+x \"" + Path.GetFullPath(path) + "\"");
+            return path;
+        }
+
+        /// <summary>
+        /// Runs a program to its end.
+        /// </summary>
+        internal static void Run(string fileName, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+            }
+        }
+
+        /// <summary>
+        /// Ends the process whose id a script wrote to the file, if it still runs.
+        /// </summary>
+        internal static void Kill(string pidFile)
+        {
+            if (File.Exists(pidFile))
+            {
+                Run("kill", File.ReadAllText(pidFile).Trim());
+            }
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = _previous;
+            Directory.Delete(Root, true);
+        }
+    }
+
+    /// <summary>
+    /// Sets a value under HKLM and puts back what was there on dispose.
+    /// </summary>
+    sealed class RegistryValue : IDisposable
+    {
+        private readonly string _keyPath;
+        private readonly string _name;
+        private readonly object _previous;
+        private readonly bool _created;
+
+        internal RegistryValue(string keyPath, string name, object value)
+        {
+            _keyPath = keyPath;
+            _name = name;
+            using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(keyPath))
+            {
+                _created = existing == null;
+                _previous = existing?.GetValue(name);
+            }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
+            {
+                key.SetValue(name, value);
+            }
+        }
+
+        /// <summary>
+        /// The key below HKLM\Software that holds CIPOptin.
+        /// </summary>
+        internal static string HpsfKey => @"Software\" + CommonUtil.Set64BitPath() + @"IXVEVO\HPActiveSupport\HPSF";
+
+        public void Dispose()
+        {
+            if (_created)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(_keyPath, false);
+                return;
+            }
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_keyPath, true))
+            {
+                if (_previous == null)
+                {
+                    key.DeleteValue(_name, false);
+                }
+                else
+                {
+                    key.SetValue(_name, _previous);
+                }
+            }
+        }
+    }
+}
