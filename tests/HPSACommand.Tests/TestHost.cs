@@ -56,6 +56,34 @@ namespace HPSACommand.Tests
         }
 
         /// <summary>
+        /// Starts a copy of /bin/sleep at a path relative to the working directory. Mono cannot
+        /// start a path with a backslash, so a script without one execs it.
+        /// </summary>
+        internal Process StartSleeper(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy("/bin/sleep", path);
+            string starter = Script(Guid.NewGuid().ToString("N") + ".sh", "exec '" + Path.GetFullPath(path) + "' 30");
+            return Process.Start(new ProcessStartInfo(Path.GetFullPath(starter)) { UseShellExecute = false });
+        }
+
+        /// <summary>
+        /// The repository's stubs/bin, found above the test assembly.
+        /// </summary>
+        internal static string StubBin
+        {
+            get
+            {
+                DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!Directory.Exists(Path.Combine(folder.FullName, "stubs", "bin")))
+                {
+                    folder = folder.Parent;
+                }
+                return Path.Combine(folder.FullName, "stubs", "bin");
+            }
+        }
+
+        /// <summary>
         /// Ends the process whose id a script wrote to the file, if it still runs.
         /// </summary>
         internal static void Kill(string pidFile)
