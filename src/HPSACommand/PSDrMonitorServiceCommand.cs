@@ -341,9 +341,9 @@ namespace HPSACommand
                     {
                         if (!string.IsNullOrEmpty(telemetryData.ProductNumber) &&
                             string.IsNullOrEmpty(telemetryData.ProductLine) &&
-                            productLineDictAWS.ContainsKey(telemetryData.ProductNumber))
+                            productLineDictAWS.ContainsKey(FormatProductNumber(telemetryData.ProductNumber)))
                         {
-                            telemetryData.ProductLine = productLineDictAWS[telemetryData.ProductNumber];
+                            telemetryData.ProductLine = productLineDictAWS[FormatProductNumber(telemetryData.ProductNumber)];
                         }
                     }
                 }
@@ -466,8 +466,8 @@ namespace HPSACommand
                 foreach (string productNumber in pnList)
                 {
                     DeviceInformation deviceInfo = new DeviceInformation();
-                    // Only the text before "#" is sent. If the service echoes that trimmed number,
-                    // a row whose ProductNumber includes "#" will not match it later.
+                    // Only the text before "#" is sent, and SetPLToTelemetryData looks the answer
+                    // up by that trimmed number too.
                     deviceInfo.ProductNumber = FormatProductNumber(productNumber);
                     deviceInfo.IsSamsung = false;
                     deviceListRequest.DeviceList.Add(deviceInfo);

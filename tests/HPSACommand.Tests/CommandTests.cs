@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -44,23 +43,11 @@ namespace HPSACommand.Tests
         [Fact]
         public void DebugLogRecordsCommandAndExitCode()
         {
-            string command = "/nope" + Guid.NewGuid().ToString("N");
-            RegistryValue debug = new RegistryValue(@"Software\MellaDor\HPSATest", "debug", "True");
-            try
+            using (new WorkDir())
             {
-                using (new WorkDir())
-                {
-                    CommandEntry.Run(new[] { command, "a b" });
-                }
-                DebugLog.Flush();
-                string log = File.ReadAllText(DebugLog.LogFile);
-                Assert.Contains(command + " \"a b\"", log);
+                Assert.Equal(100, WorkDir.RunLogged(new[] { "/nope", "a b" }, out string log));
+                Assert.Contains("/nope \"a b\"", log);
                 Assert.Contains("Exit code: 100", log);
-            }
-            finally
-            {
-                DebugLog.IsDebug = false;
-                debug.Dispose();
             }
         }
     }

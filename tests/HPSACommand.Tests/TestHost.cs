@@ -84,6 +84,32 @@ namespace HPSACommand.Tests
         }
 
         /// <summary>
+        /// Runs a command with the debug log on and gives what the run added to the log.
+        /// </summary>
+        internal static int RunLogged(string[] args, out string log)
+        {
+            string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"MellaDor\IXVEVO Support Framework\Debug", "HPSACommand.log");
+            long start = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+            RegistryValue debug = new RegistryValue(@"Software\MellaDor\HPSATest", "debug", "True");
+            try
+            {
+                int exitCode = CommandEntry.Run(args);
+                DebugLog.Flush();
+                using (FileStream stream = File.OpenRead(logFile))
+                {
+                    stream.Seek(start, SeekOrigin.Begin);
+                    log = new StreamReader(stream).ReadToEnd();
+                }
+                return exitCode;
+            }
+            finally
+            {
+                DebugLog.IsDebug = false;
+                debug.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Ends the process whose id a script wrote to the file, if it still runs.
         /// </summary>
         internal static void Kill(string pidFile)
