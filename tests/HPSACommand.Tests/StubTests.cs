@@ -103,8 +103,13 @@ namespace HPSACommand.Tests
                 }
                 finally
                 {
-                    Directory.Delete("/Windows\\System32", true);
-                    Directory.Delete("/Windows", true);
+                    foreach (string folder in new[] { "/Windows\\System32", "/Windows" })
+                    {
+                        if (Directory.Exists(folder))
+                        {
+                            Directory.Delete(folder, true);
+                        }
+                    }
                 }
             }
         }
