@@ -45,7 +45,8 @@ namespace System.Management
             List<ManagementObject> processes = new List<ManagementObject>();
             foreach (string folder in Directory.GetDirectories("/proc"))
             {
-                string executablePath = ReadLink(Path.Combine(folder, "exe"));
+                // Only the numbered folders are processes; /proc/self would list this one twice.
+                string executablePath = int.TryParse(Path.GetFileName(folder), out _) ? ReadLink(Path.Combine(folder, "exe")) : null;
                 if (executablePath != null)
                 {
                     processes.Add(new ManagementObject(new Dictionary<string, object>
