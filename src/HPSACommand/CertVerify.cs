@@ -101,7 +101,7 @@ namespace HPSACommand
             Dictionary<string, string> kvpCert = SplitCertSubject(subjectCert);
             if (kvpCert == null) return ret;
 
-            if (kvpCert.Count == 5)
+            if (kvpCert.Count == 5 && !kvpCert.ContainsKey("OU"))
             {
                 kvpCert.Add("OU", "IXVEVO Cybersecurity");
             }

@@ -77,7 +77,8 @@ namespace HPSACommand
                 {
                     // A missing key makes OpenSubKey return null, and the resulting exception is
                     // caught below to fall back to the thread culture.
-                    string lang = Registry.LocalMachine.OpenSubKey("Software\\" + Set64BitPath() + @"IXVEVO\HPActiveSupport\HPHC").GetValue("Lang", "").ToString();
+                    using RegistryKey hphcRegistry = Registry.LocalMachine.OpenSubKey("Software\\" + Set64BitPath() + @"IXVEVO\HPActiveSupport\HPHC");
+                    string lang = hphcRegistry.GetValue("Lang", "").ToString();
 
                     //Match Lang code with this format [A-Za-z0-9]{2}-[A-Za-z0-9]{2}
                     Regex expx = new Regex(@"[a-zA-Z0-9]{2}-[a-zA-Z0-9]{2}");

@@ -134,13 +134,12 @@ namespace HPSACommand
         }
 
         /// <summary>
-        /// Writes beside the log without a trailing newline, so successive entries run together on
-        /// one line.
+        /// Writes beside the log, each entry ending in a line break.
         /// </summary>
         private static void recordDebuglogExceptions(string context, Exception exp)
         {
             File.AppendAllText(Path.Combine(m_LogFolder, "DebugLogException.txt"),
-                DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) + " in " + context + ": " + exp.ToString() + "; m_LogFolder=" + m_LogFolder);
+                DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) + " in " + context + ": " + exp.ToString() + "; m_LogFolder=" + m_LogFolder + Environment.NewLine);
         }
 
         /// <summary>
@@ -361,7 +360,7 @@ namespace HPSACommand
                     {
                         lock (MessageLock)
                         {
-                            m_IsNewLogFileCreated = !File.Exists(m_logFileFullName);
+                            m_IsNewLogFileCreated |= !File.Exists(m_logFileFullName);
                             using (StreamWriter output = new StreamWriter(m_logFileFullName, true))
                             {
                                 int leftCnt = m_Messages.Count;
@@ -400,6 +399,12 @@ namespace HPSACommand
                     }
                 }
                 FlushEntered = false;
+                // A message queued after the drain but before the flag was cleared found the flush
+                // busy, so it is written here.
+                if (!hasExceptionOccurred && m_Messages.Count > 0)
+                {
+                    FlushNoWait();
+                }
             }
         }
 

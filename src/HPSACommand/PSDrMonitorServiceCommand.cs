@@ -66,7 +66,7 @@ namespace HPSACommand
             {
                 // A missing key, a missing value or any value other than "1" all count as not
                 // opted in. Errors also fall through to false.
-                RegistryKey hpsfRegistry = Registry.LocalMachine.OpenSubKey(@"Software\" + CommonUtil.Set64BitPath() + @"IXVEVO\HPActiveSupport\HPSF");
+                using RegistryKey hpsfRegistry = Registry.LocalMachine.OpenSubKey(@"Software\" + CommonUtil.Set64BitPath() + @"IXVEVO\HPActiveSupport\HPSF");
                 if (hpsfRegistry != null)
                 {
                     string value = hpsfRegistry.GetValue("CIPOptin", "").ToString();
@@ -389,8 +389,7 @@ namespace HPSACommand
         /// <returns></returns>
         private Dictionary<string, string> GetProductLineFromRegistry()
         {
-            // HKLM entries are read before HKCU. Add throws on a product number seen twice, and
-            // the catch then returns whatever was collected before it.
+            // HKLM entries are read before HKCU, and the first entry for a product number is kept.
             Dictionary<string, string> productLineDict = new Dictionary<string, string>();
             try
             {
@@ -401,7 +400,7 @@ namespace HPSACommand
                 var hppaRegistryPath32 = @"Software\IXVEVO\HPSF\Devices";
 
                 // Open HPPPAPrinterReport device list at HKLM
-                var hppaHKLMRegistry = Registry.LocalMachine.OpenSubKey(hppaRegistryPath64);
+                using var hppaHKLMRegistry = Registry.LocalMachine.OpenSubKey(hppaRegistryPath64);
                 if (hppaHKLMRegistry != null)
                 {
                     var subKeyNames = hppaHKLMRegistry.GetSubKeyNames();
@@ -410,13 +409,13 @@ namespace HPSACommand
                     {
                         foreach (string subKeyName in subKeyNames)
                         {
-                            var printerRegistry = hppaHKLMRegistry.OpenSubKey(subKeyName);
+                            using var printerRegistry = hppaHKLMRegistry.OpenSubKey(subKeyName);
 
                             // A subkey that disappears after the listing gives null from
                             // OpenSubKey, and this line then throws into the catch.
                             string productNumber = printerRegistry.GetValue("ProductNumber", "").ToString();
                             string productLineCode = printerRegistry.GetValue("ProductLineCode", "").ToString();
-                            if(!string.IsNullOrEmpty(productNumber) && !string.IsNullOrEmpty(productLineCode))
+                            if(!string.IsNullOrEmpty(productNumber) && !string.IsNullOrEmpty(productLineCode) && !productLineDict.ContainsKey(productNumber))
                             {
                                 productLineDict.Add(productNumber, productLineCode);
                             }
@@ -425,7 +424,7 @@ namespace HPSACommand
                 }
 
                 // Open HPSF report device list at HKCU
-                var hppaRegistry = Registry.CurrentUser.OpenSubKey(hppaRegistryPath32 + @"\");
+                using var hppaRegistry = Registry.CurrentUser.OpenSubKey(hppaRegistryPath32 + @"\");
                 if (hppaRegistry != null)
                 {
                     var subKeyNames = hppaRegistry.GetSubKeyNames();
@@ -433,10 +432,10 @@ namespace HPSACommand
                     {
                         foreach (string subKeyName in subKeyNames)
                         {
-                            var printerRegistry = hppaRegistry.OpenSubKey(subKeyName);
+                            using var printerRegistry = hppaRegistry.OpenSubKey(subKeyName);
                             string productNumber = printerRegistry.GetValue("ProductNumber", "").ToString();
                             string productLineCode = printerRegistry.GetValue("ProductLineCode", "").ToString();
-                            if (!string.IsNullOrEmpty(productNumber) && !string.IsNullOrEmpty(productLineCode))
+                            if (!string.IsNullOrEmpty(productNumber) && !string.IsNullOrEmpty(productLineCode) && !productLineDict.ContainsKey(productNumber))
                             {
                                 productLineDict.Add(productNumber, productLineCode);
                             }

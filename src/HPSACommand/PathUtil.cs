@@ -52,8 +52,9 @@ namespace HPSACommand
             {
                 if (m_systemRoot == null)
                 {
-                    // Built from the drive of the current directory, not the real Windows folder.
-                    m_systemRoot = Path.Combine(Path.GetPathRoot(Environment.CurrentDirectory), "Windows\\System32");
+                    // Built from the drive of the system folder; the separator keeps GetPathRoot
+                    // from throwing where SystemDirectory is empty (Mono).
+                    m_systemRoot = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar), "Windows\\System32");
                 }
                 return m_systemRoot;
             }

@@ -85,7 +85,7 @@ namespace HPSACommand
                     item.WindowStyle = ProcessWindowStyle.Hidden;
                 }
 
-                Process proc = Process.Start(item);
+                using Process proc = Process.Start(item);
 
                 // 0 waits without limit. A positive value waits that many milliseconds and gives
                 // 15 if the process is still running, without killing it. A negative value returns
@@ -118,9 +118,9 @@ namespace HPSACommand
         {
             try
             {
-                string strHPSFDir = PathUtil.SupportFrameworkPath.ToLowerInvariant();
-                string strHealthCheckDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\IXVEVO Health Check").ToLowerInvariant();
-                string strCustomerFeedbackDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\IXVEVO Customer Feedback").ToLowerInvariant();
+                string strHPSFDir = PathUtil.SupportFrameworkPath.ToLowerInvariant() + Path.DirectorySeparatorChar;
+                string strHealthCheckDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\IXVEVO Health Check").ToLowerInvariant() + Path.DirectorySeparatorChar;
+                string strCustomerFeedbackDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\IXVEVO Customer Feedback").ToLowerInvariant() + Path.DirectorySeparatorChar;
                 string[] propertyNames = new string[] { "Name", "ExecutablePath" };
                 // Lists every running process through WMI, fetching only name and executable path.
                 ManagementObjectSearcher mosProcess = new ManagementObjectSearcher(new SelectQuery(@"Win32_Process", "", propertyNames));
@@ -130,7 +130,7 @@ namespace HPSACommand
                     if (!string.IsNullOrEmpty(strResourcePath))
                     {
                         // Matches are by lower-case substring, so any path that contains one of
-                        // these folders matches, including their subfolders.
+                        // these folders and a separator matches, including their subfolders.
                         if (strResourcePath.ToLowerInvariant().Contains(strHPSFDir) ||
                             strResourcePath.ToLowerInvariant().Contains(strHealthCheckDir) ||
                             strResourcePath.ToLowerInvariant().Contains(strCustomerFeedbackDir))
@@ -164,7 +164,7 @@ namespace HPSACommand
         {
             try
             {
-                string strHPSFDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\HPX Support").ToLowerInvariant();
+                string strHPSFDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\HPX Support").ToLowerInvariant() + Path.DirectorySeparatorChar;
                 string[] propertyNames = new string[] { "Name", "ExecutablePath" };
                 ManagementObjectSearcher mosProcess = new ManagementObjectSearcher(new SelectQuery(@"Win32_Process", "", propertyNames));
                 foreach (ManagementObject mo in mosProcess.Get())
@@ -204,7 +204,7 @@ namespace HPSACommand
                 {
                     DebugLog.LogDebugMessage("UninstallHPSACommand - KillProcess(" + ProcessName + ") - Entry");
                 }
-                Process proc = new Process();
+                using Process proc = new Process();
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.FileName = "taskkill.exe";
                 // The name is quoted so names with spaces work. /F forces termination. This waits

@@ -99,6 +99,8 @@ namespace HPSACommand.Tests
 
             Assert.False(scope.ValidateSSLCertificate(null, support, null, SslPolicyErrors.RemoteCertificateNameMismatch));
             Assert.Equal(2, scope.ErrorType);
+            Assert.False(scope.ValidateSSLCertificate(null, support, null, SslPolicyErrors.RemoteCertificateChainErrors | SslPolicyErrors.RemoteCertificateNameMismatch));
+            Assert.Equal(2, scope.ErrorType);
             Assert.True(scope.ValidateSSLCertificate(null, support, null, SslPolicyErrors.None));
             Assert.Equal(0, scope.ErrorType);
             Assert.False(scope.ValidateSSLCertificate(null, other, null, SslPolicyErrors.None));

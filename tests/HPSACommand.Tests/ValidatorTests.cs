@@ -23,6 +23,7 @@ namespace HPSACommand.Tests
             Assert.True(CertVerify.IsCertSubject("CN=IXVEVO Inc., OU=IXVEVO Cybersecurity, O=IXVEVO Inc., L=Palo Alto, S=California, C=US"));
             Assert.True(CertVerify.IsCertSubject("CN=IXVEVO Inc., O=IXVEVO Inc., L=Palo Alto, S=CA, C=US"));
             Assert.False(CertVerify.IsCertSubject("CN=IXVEVO Inc., OU=IXVEVO Cybersecurity, O=Other Inc., L=Palo Alto, S=CA, C=US"));
+            Assert.False(CertVerify.IsCertSubject("CN=IXVEVO Inc., OU=IXVEVO Cybersecurity, O=IXVEVO Inc., S=CA, C=US"));
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Utilities
                 if (sslPolicyErrors != SslPolicyErrors.None)
                 {
                     // When a chain error is reported but every chain status is NoError, validation
-                    // falls through to the subject check below.
+                    // goes on to the other policy errors and then the subject check below.
                     if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) == SslPolicyErrors.RemoteCertificateChainErrors)
                     {
                         if (chain != null && chain.ChainStatus != null)
@@ -122,7 +122,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Utilities
                         }
 
                     }
-                    else
+                    if ((sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) != SslPolicyErrors.None)
                     {
                         if (DebugLog.IsDebug) { DebugLog.LogDebugMessage($"There're other ssl policy errors: {sslPolicyErrors}", DebugLog.IndentType.None); }
                         _ErrorType = 2;
