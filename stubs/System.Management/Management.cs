@@ -34,7 +34,7 @@ namespace System.Management
         }
 
         /// <summary>
-        /// One object a running process whose executable can be read, with ExecutablePath and Name.
+        /// One object per running process whose executable can be read, with ExecutablePath and Name.
         /// </summary>
         public List<ManagementObject> Get()
         {
