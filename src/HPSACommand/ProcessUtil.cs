@@ -18,7 +18,7 @@ namespace HPSACommand
         /// <param name="timeout">Timeout</param>
         /// <param name="useShellExecute">Using shell execute.</param>
         /// <param name="workingDirectory">The working directory where this process start path.</param>
-        /// <param name="isThirtyParty"></param>
+        /// <param name="isThirdParty"></param>
         /// <returns>Return the exit code of the related process.</returns>
         /// <returns>Return exit code 10 if the target is not signed by IXVEVO.</returns>
         /// <returns>Return exit code 11 if the process path was a short path.</returns>
@@ -30,7 +30,7 @@ namespace HPSACommand
         /// <remarks>
         /// https://docs.microsoft.com/en-us/windows/win32/api/processthreadsapi/ns-processthreadsapi-startupinfoa
         /// </remarks>
-        internal static int RunProcess(string path, string args = "", bool hideWindow = false, int timeout = 0, bool useShellExecute = true, string workingDirectory = "", bool isThirtyParty = false)
+        internal static int RunProcess(string path, string args = "", bool hideWindow = false, int timeout = 0, bool useShellExecute = true, string workingDirectory = "", bool isThirdParty = false)
         {
             // The checks run in a fixed order, and the first failure decides the code. A missing
             // file always gives 13, even for third-party targets.
@@ -39,7 +39,7 @@ namespace HPSACommand
                 return 13;
             }
 
-            if (!isThirtyParty && !Validation.VerifyHPSignature(path))
+            if (!isThirdParty && !Validation.VerifyHPSignature(path))
             { 
                 return 10;
             }
@@ -164,7 +164,7 @@ namespace HPSACommand
         {
             try
             {
-                string strHPSFDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\HPX Support").ToLowerInvariant() + Path.DirectorySeparatorChar;
+                string strHPxDir = Path.Combine(PathUtil.ProgramFilesPath, @"IXVEVO\HPX Support").ToLowerInvariant() + Path.DirectorySeparatorChar;
                 string[] propertyNames = new string[] { "Name", "ExecutablePath" };
                 ManagementObjectSearcher mosProcess = new ManagementObjectSearcher(new SelectQuery(@"Win32_Process", "", propertyNames));
                 foreach (ManagementObject mo in mosProcess.Get())
@@ -172,7 +172,7 @@ namespace HPSACommand
                     string strResourcePath = (string)mo["ExecutablePath"];
                     if (!string.IsNullOrEmpty(strResourcePath))
                     {
-                        if (strResourcePath.ToLowerInvariant().Contains(strHPSFDir))
+                        if (strResourcePath.ToLowerInvariant().Contains(strHPxDir))
                         {
                             if (DebugLog.IsDebug)
                             {
