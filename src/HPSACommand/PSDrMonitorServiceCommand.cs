@@ -51,8 +51,7 @@ namespace HPSACommand
                 // Blocks until the monitor exits with a hidden window. The monitor's exit code is
                 // returned as is, or one of RunProcess's own codes such as 13 when the file is
                 // missing.
-                int exitCode = ProcessUtil.RunProcess(psdrMonitorPath, parameter, true, 0, true, workingDirectory);
-                return exitCode;
+                return ProcessUtil.RunProcess(psdrMonitorPath, parameter, true, 0, true, workingDirectory);
             }
         }
 
@@ -102,7 +101,7 @@ namespace HPSACommand
                 {
                     DebugLog.LogDebugMessage("PSDrMonitorServiceCommand - SendPSDrMonitorServiceReport() - ENTRY");
                 }
-                string strPath = System.IO.Path.Combine(PathUtil.ResourcesPath, "HPSFReport.exe");
+                string strPath = Path.Combine(PathUtil.ResourcesPath, "HPSFReport.exe");
                 // The report assembly is loaded into this process, so its signature is checked
                 // first. On failure the method returns before anything is loaded or read.
                 if (!Validation.VerifyHPSignature(strPath))
@@ -205,14 +204,14 @@ namespace HPSACommand
                 Assembly assembly = Assembly.LoadFrom(_psdrPath);
                 _psdrVersion = assembly.GetName().Version.ToString();
 
-                var ptr = assembly.GetType("Hp.PrintScanDoctor.PrintScanDoctor", true);
-                var printPsd = ptr.GetConstructor(Type.EmptyTypes).Invoke(new object[] { });
-                var method = ptr.GetMethod("GetTelemetryDataList");
-                var telemetryDataList2 = method.Invoke(printPsd, new object[] { });
+                var psdrType = assembly.GetType("Hp.PrintScanDoctor.PrintScanDoctor", true);
+                var printPsd = psdrType.GetConstructor(Type.EmptyTypes).Invoke(new object[] { });
+                var method = psdrType.GetMethod("GetTelemetryDataList");
+                var printerTelemetryList = method.Invoke(printPsd, new object[] { });
 
                 // Accessed only by reflection, so a renamed property or a non-string value throws.
                 // The catch then returns the rows gathered so far.
-                foreach (var data in (System.Collections.IList)telemetryDataList2)
+                foreach (var data in (System.Collections.IList)printerTelemetryList)
                 {
                     Type telemetryDataType = data.GetType();
                     string printQueue = (string)telemetryDataType.GetProperty("PrintQueue").GetValue(data);
@@ -397,7 +396,7 @@ namespace HPSACommand
                 var hppaRegistryPath64 = @"Software\" + CommonUtil.Set64BitPath() + @"IXVEVO\HPActiveSupport\Devices";
                
                 // HPSF device list.
-                var hppaRegistryPath32 = @"Software\IXVEVO\HPSF\Devices";
+                var hpsfRegistryPath = @"Software\IXVEVO\HPSF\Devices";
 
                 // Open HPPPAPrinterReport device list at HKLM
                 using var hppaHKLMRegistry = Registry.LocalMachine.OpenSubKey(hppaRegistryPath64);
@@ -424,15 +423,15 @@ namespace HPSACommand
                 }
 
                 // Open HPSF report device list at HKCU
-                using var hppaRegistry = Registry.CurrentUser.OpenSubKey(hppaRegistryPath32 + @"\");
-                if (hppaRegistry != null)
+                using var hpsfHKCURegistry = Registry.CurrentUser.OpenSubKey(hpsfRegistryPath + @"\");
+                if (hpsfHKCURegistry != null)
                 {
-                    var subKeyNames = hppaRegistry.GetSubKeyNames();
+                    var subKeyNames = hpsfHKCURegistry.GetSubKeyNames();
                     if (subKeyNames is { Length: > 0 })
                     {
                         foreach (string subKeyName in subKeyNames)
                         {
-                            using var printerRegistry = hppaRegistry.OpenSubKey(subKeyName);
+                            using var printerRegistry = hpsfHKCURegistry.OpenSubKey(subKeyName);
                             string productNumber = printerRegistry.GetValue("ProductNumber", "").ToString();
                             string productLineCode = printerRegistry.GetValue("ProductLineCode", "").ToString();
                             if (!string.IsNullOrEmpty(productNumber) && !string.IsNullOrEmpty(productLineCode) && !productLineDict.ContainsKey(productNumber))
