@@ -16,9 +16,9 @@ namespace HPSACommand
             // 64-bit detection relies on a SysWOW64 file existing on the system drive, not on
             // process or OS flags.
             // The separator keeps GetPathRoot from throwing where SystemDirectory is empty (Mono).
-            string OS32BitExists = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + @"windows\syswow64\notepad.exe";
+            string sysWow64NotepadPath = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar) + @"windows\syswow64\notepad.exe";
 
-            return File.Exists(OS32BitExists);
+            return File.Exists(sysWow64NotepadPath);
         }
 
         /// <summary>
