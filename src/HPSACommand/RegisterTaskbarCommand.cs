@@ -16,7 +16,7 @@ namespace HPSACommand
             }
 
             // /s makes regsvr32 silent; the DLL path is quoted because it may contain spaces.
-            string arg = @"/s " + @"""" + Path.Combine(PathUtil.ResourcesPath, @"HPSFMessenger9_3\HPSFTaskbar.dll") + @"""" + "";
+            string arg = @"/s " + @"""" + Path.Combine(PathUtil.ResourcesPath, @"HPSFMessenger9_3\HPSFTaskbar.dll") + @"""";
 
             if (DebugLog.IsDebug)
             {
